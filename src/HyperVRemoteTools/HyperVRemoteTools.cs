@@ -256,4 +256,40 @@ namespace HyperVRemoteTools
 
         HRESULT put_Action([In] NET_FW_ACTION action);
     }
+
+    [ComImport]
+    [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    [Guid("9C4C6277-5027-441E-AFAE-CA1F542DA009")]
+    public interface INetFwRules
+    {
+        int GetTypeInfoCount();
+
+        [return: MarshalAs(UnmanagedType.Interface)]
+        IntPtr GetTypeInfo([In, MarshalAs(UnmanagedType.U4)] int iTInfo,
+                           [In, MarshalAs(UnmanagedType.U4)] int lcid);
+
+        [PreserveSig]
+        HRESULT GetIDsOfNames([In] ref Guid riid, [In, MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.LPWStr, SizeParamIndex = 2)] String[] rgszNames, [In, MarshalAs(UnmanagedType.U4)] int cNames, [In, MarshalAs(UnmanagedType.U4)] int lcid, [Out, MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.I4, SizeParamIndex = 2)] int[] rgDispId);
+
+        [PreserveSig]
+        HRESULT Invoke(int dispIdMember, [In] ref Guid riid, [In, MarshalAs(UnmanagedType.U4)] int lcid, [In, MarshalAs(UnmanagedType.U4)] int dwFlags, [In, Out] System.Runtime.InteropServices.ComTypes.DISPPARAMS pDispParams, out Object pVarResult, [In, Out] System.Runtime.InteropServices.ComTypes.EXCEPINFO pExcepInfo, [Out, MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U4, SizeParamIndex = 7)] IntPtr[] pArgErr);
+
+
+        HRESULT get_Count([Out] out Int32 count);
+
+        HRESULT Add([In, MarshalAs(UnmanagedType.Interface)] INetFwRule rule);
+
+        HRESULT Remove([In] String name);
+
+        HRESULT Item([In] String name, [MarshalAs(UnmanagedType.Interface)] out INetFwRule rule);
+
+        HRESULT get__NewEnum([MarshalAs(UnmanagedType.IUnknown)] out Object newEnum);
+    }
+
+    [ComImport]
+    [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    [Guid("8267BBE3-F890-491C-B7B6-2DB1EF0E5D2B")]
+    public interface INetFwServiceRestriction
+    {
+    }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Runtime.Serialization;
 using System.ServiceModel;
 
 namespace IXREVAN.VM.HyperV
@@ -12,6 +13,20 @@ namespace IXREVAN.VM.HyperV
         public const string ExecutableName = "HyperVRemoteTools.exe";
         public const string EndpointName = "IXREVANHyperVRemoteTools";
         public const string DisplayName = "Hyper-V Remote Tools";
+    }
+
+    [DataContract]
+    public class HyperVFault
+    {
+        [DataMember]
+        public string Message { get; set; }
+    }
+
+    [DataContract]
+    public class FileTransferInfo
+    {
+        [DataMember]
+        public byte[] Data { get; set; }
     }
 
     [ServiceContract(SessionMode = SessionMode.Required)]

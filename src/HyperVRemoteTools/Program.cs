@@ -8,6 +8,8 @@ namespace HyperVRemoteTools
 {
     public static class Program
     {
+        public static readonly string Address = "net.tcp://localhost:" + HyperVRemoteToolsConstants.Port + "/" + HyperVRemoteToolsConstants.EndpointName;
+
         public static NetTcpBinding CreateBinding()
         {
             NetTcpBinding binding = new NetTcpBinding(SecurityMode.None);
@@ -43,11 +45,10 @@ namespace HyperVRemoteTools
         {
             OpenFirewall();
 
-            string address = "net.tcp://localhost:" + HyperVRemoteToolsConstants.Port + "/" + HyperVRemoteToolsConstants.EndpointName;
             ServiceHost host = new ServiceHost(typeof(HyperVRemoteToolsService));
-            host.AddServiceEndpoint(typeof(IHyperVRemoteTools), CreateBinding(), address);
+            host.AddServiceEndpoint(typeof(IHyperVRemoteTools), CreateBinding(), Address);
             host.Open();
-            Console.WriteLine(HyperVRemoteToolsConstants.DisplayName + " " + ProductVersion.VERSION + " listening on " + address);
+            Console.WriteLine(HyperVRemoteToolsConstants.DisplayName + " " + ProductVersion.VERSION + " listening on " + Address);
             Thread.Sleep(Timeout.Infinite);
         }
     }

@@ -30,7 +30,7 @@ namespace HyperVRemoteTools.Tests
 
         public IHyperVRemoteTools Connect()
         {
-            return new ChannelFactory<IHyperVRemoteTools>(Program.CreateBinding(), "net.tcp://localhost:" + HyperVRemoteToolsConstants.Port + "/" + HyperVRemoteToolsConstants.EndpointName).CreateChannel();
+            return new ChannelFactory<IHyperVRemoteTools>(Program.CreateBinding(), Program.Address).CreateChannel();
         }
 
         public void Dispose()

@@ -92,7 +92,7 @@ namespace HyperVRemoteTools
 
         HRESULT get_ExcludedInterfaces(
             [In] NET_FW_PROFILE_TYPE2 profileType,
-            [Out] out IntPtr interfaces);
+            [Out] out Object interfaces);
 
         HRESULT put_ExcludedInterfaces(
             [In] NET_FW_PROFILE_TYPE2 profileType,
@@ -159,7 +159,7 @@ namespace HyperVRemoteTools
 
         HRESULT get_IsRuleGroupCurrentlyEnabled(
             [In] String group,
-            [In, MarshalAs(UnmanagedType.VariantBool)] Boolean enabled);
+            [MarshalAs(UnmanagedType.VariantBool)] out Boolean enabled);
 
         HRESULT get_LocalPolicyModifyState(
             [Out] out NET_FW_MODIFY_STATE modifyState);
@@ -228,7 +228,7 @@ namespace HyperVRemoteTools
 
         HRESULT put_Direction([In] NET_FW_RULE_DIRECTION remoteAddrs);
 
-        HRESULT get_Interfaces([Out] out IntPtr interfaces);
+        HRESULT get_Interfaces([Out] out Object interfaces);
 
         HRESULT put_Interfaces([In] IntPtr interfaces);
 

@@ -111,6 +111,15 @@ namespace HyperVRemoteTools.Tests
             Assert.Equal(3, client.GetExitCodeProcess(processID));
             client.CloseProcess(processID);
             Assert.Throws<FaultException<HyperVFault>>(() => client.GetExitCodeProcess(processID));
+
+            string sh = Path.Combine(client.CreateTempDirectory(), "a b", "sh");
+            client.CreateDirectory(Path.GetDirectoryName(sh));
+            File.Copy("/bin/sh", sh);
+            processID = client.CreateProcess(sh, "-c \"exit 4\"", "user", "password", false);
+            Assert.True(client.WaitProcess(processID, 10000));
+            Assert.Equal(4, client.GetExitCodeProcess(processID));
+            client.CloseProcess(processID);
+            client.DeleteDirectory(Path.GetDirectoryName(Path.GetDirectoryName(sh)));
         }
 
         [Fact]

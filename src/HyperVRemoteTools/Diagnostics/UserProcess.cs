@@ -127,9 +127,10 @@ namespace HyperVRemoteTools.Diagnostics
             STARTUPINFO si = new STARTUPINFO();
             si.cb = (uint)Marshal.SizeOf(si.GetType());
 
-            StringBuilder commandLine = new StringBuilder(appName.Length + param.Length + 2);
+            StringBuilder commandLine = new StringBuilder(appName.Length + param.Length + 4);
+            commandLine.Append("\"");
             commandLine.Append(appName);
-            commandLine.Append(" ");
+            commandLine.Append("\" ");
             commandLine.Append(param);
             PROCESS_INFORMATION pi;
             bool result = CreateProcessAsUser(env.UserToken,

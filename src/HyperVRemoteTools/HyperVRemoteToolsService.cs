@@ -124,7 +124,7 @@ namespace HyperVRemoteTools
 
         public void TerminateProcess(long processID)
         {
-            Run(() => processes[processID].Termiate());
+            Run(() => processes[processID].Terminate());
         }
 
         public void CloseProcess(long processID)

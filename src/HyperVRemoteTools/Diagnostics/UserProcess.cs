@@ -182,7 +182,7 @@ namespace HyperVRemoteTools.Diagnostics
             return waitHandle.WaitOne(timeout);
         }
 
-        public void Termiate()
+        public void Terminate()
         {
             if (processInfo.hProcess == IntPtr.Zero)
             {

@@ -224,9 +224,9 @@ namespace HyperVRemoteTools
 
         HRESULT put_IcmpTypesAndCodes([In] String icmpTypesAndCodes);
 
-        HRESULT get_Direction([Out] out NET_FW_RULE_DIRECTION remoteAddrs);
+        HRESULT get_Direction([Out] out NET_FW_RULE_DIRECTION direction);
 
-        HRESULT put_Direction([In] NET_FW_RULE_DIRECTION remoteAddrs);
+        HRESULT put_Direction([In] NET_FW_RULE_DIRECTION direction);
 
         HRESULT get_Interfaces([Out] out Object interfaces);
 
